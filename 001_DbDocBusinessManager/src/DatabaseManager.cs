@@ -171,7 +171,7 @@ namespace DbDoc.BusinessManager
 			foreach (Database db in deletedDatabases)
 			{
 				db.Deleted = true;
-				DatabaseManager.UpdateDbObject(db);
+				PersistenceProviderManager.Provider.UpdateDbObjectOnly(db);
 			}
 
 			// The list is read again from storage so that tables and procedures are synchronized

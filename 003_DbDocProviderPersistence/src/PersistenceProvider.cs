@@ -32,6 +32,8 @@ namespace DbDoc.Provider.Persistence
 
         public abstract void UpdateDbObject(DbObject obj);
 
+        public abstract void UpdateDbObjectOnly(DbObject obj);
+
         public abstract bool ValidateUser(string username, string password);
 
         public abstract bool ValidateUser(AppUser user);

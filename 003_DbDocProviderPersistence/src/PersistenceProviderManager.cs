@@ -82,8 +82,7 @@ namespace DbDoc.Provider.Persistence
         }
 
         /// <summary>
-        /// Only changes defaultProvider on the cached configuration section; the Provider property
-        /// keeps the instance chosen at startup.
+        /// Makes the configured provider of the given name the one that Provider returns.
         /// </summary>
         public static void SetDefaultProvider(PersistenceProvider provider)
         {
@@ -93,12 +92,11 @@ namespace DbDoc.Provider.Persistence
                 throw new ProviderException("You must specify a valid default provider.");
             }
 
-            // Each entry of Providers is cast to PersistenceProvider as the loop runs.
-            foreach (PersistenceProvider p in config.Providers)
+            foreach (ProviderSettings p in config.Providers)
             {
-                if (p.Name == provider.Name)
+                if (p.Name == ((ProviderBase)provider).Name)
                 {
-                    config.DefaultProvider = p.Name;
+                    defaultProvider = providerCollection[p.Name];
                     break;
                 }
             }

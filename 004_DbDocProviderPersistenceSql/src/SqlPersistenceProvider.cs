@@ -334,7 +334,7 @@ namespace DbDoc.Provider.Persistence.Sql
                 }
                 else
                 {
-                    command.CommandText = @"INSERT INTO Comment (DbObjectId, Message) VALUES (@dbobjectId, @message)";
+                    command.CommandText = @"INSERT INTO Comment (DbObjectId, Message, CreatedBy, CreatedOn, ModifiedBy, ModifiedOn) VALUES (@dbobjectId, @message, @createdBy, @createdOn, @modifiedBy, @modifiedOn)";
                     command.ExecuteNonQuery();
                 }
 
@@ -342,7 +342,7 @@ namespace DbDoc.Provider.Persistence.Sql
 			}
 		}
 
-        public void UpdateDbObjectOnly(DbObject db)
+        public override void UpdateDbObjectOnly(DbObject db)
 		{
 			using ( var connection = new SqlConnection(persistenceConnectionString) )
 			{

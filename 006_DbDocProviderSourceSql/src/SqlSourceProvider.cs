@@ -7,6 +7,10 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.Collections.Generic;
 using System.Linq;
+using Database = Microsoft.SqlServer.Management.Smo.Database;
+using Table = Microsoft.SqlServer.Management.Smo.Table;
+using View = Microsoft.SqlServer.Management.Smo.View;
+using Column = Microsoft.SqlServer.Management.Smo.Column;
 
 namespace DbDoc.Provider.Source.Sql
 {
@@ -69,9 +73,8 @@ namespace DbDoc.Provider.Source.Sql
             // A missing exclusion setting just leaves the list empty, so every database is listed.
             if (excludedDatabases != null)
             {
-                // Entries are split on commas with no trimming, so "master, tempdb" stores "
-                // tempdb" with its leading space.
-                excludeDatabases.AddRange(excludedDatabases.RawValue.Split(','));
+                // Entries are split on commas and trimmed, so "master, tempdb" stores "tempdb".
+                excludeDatabases.AddRange(excludedDatabases.RawValue.Split(',').Select(name => name.Trim()));
             }
         }
 
@@ -181,9 +184,8 @@ namespace DbDoc.Provider.Source.Sql
                 {
                     foreach (StoredProcedure sp in db.StoredProcedures)
                     {
-                        // Because this is an equality test, true returns only system procedures
-                        // and false only user procedures, never both.
-                        if (sp.IsSystemObject == includeSystemObjects)
+                        // User procedures always; system procedures only when asked for.
+                        if (includeSystemObjects || !sp.IsSystemObject)
                         {
                             storedprocs.Add(sp.Name);
                         }

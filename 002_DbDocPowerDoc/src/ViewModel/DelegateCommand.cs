@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Input;
+
+namespace DbDoc.PowerDoc.ViewModel
+{
+    /// <summary>
+    /// A command that always runs its action.
+    /// </summary>
+    public class DelegateCommand : ICommand
+    {
+        private readonly Action<object> execute;
+
+        public DelegateCommand(Action<object> execute)
+        {
+            this.execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            execute(parameter);
+        }
+    }
+}
