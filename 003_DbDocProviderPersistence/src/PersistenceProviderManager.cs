@@ -82,7 +82,7 @@ namespace DbDoc.Provider.Persistence
         }
 
         /// <summary>
-        /// Makes the configured provider of the given name the one that Provider returns.
+        /// Makes the given provider, when it is a configured one, the one that Provider returns.
         /// </summary>
         public static void SetDefaultProvider(PersistenceProvider provider)
         {
