@@ -46,7 +46,7 @@ namespace DbDoc.Provider.Persistence.Sql
 
                 string[] tokens = ConnectionInfo.Split(';');
                 string dbName = tokens.Where(s => s.Split('=')[0].ToLower() == "initial catalog").Select(s => s.Split('=')[1]).FirstOrDefault();
-                string serverName = tokens.Where(s => s.Split('=')[0].ToLower() == "server").Select(s => s.Split('=')[1]).FirstOrDefault();
+                string serverName = tokens.Where(s => new[] { "server", "data source" }.Contains(s.Split('=')[0].ToLower())).Select(s => s.Split('=')[1]).FirstOrDefault();
 
 				return string.Format("{0} - {1}", serverName, dbName);
 			}
@@ -119,21 +119,23 @@ namespace DbDoc.Provider.Persistence.Sql
             List<Database> databases = new List<Database>();
 							
 			//Fill Databases
-			var connection = new SqlConnection(persistenceConnectionString);
-			var command = connection.CreateCommand();
-			command.CommandText = string.Format("SELECT D.Id, ParentId, Name, Description, Deleted , C.Id CommentId, C.Message, C.CreatedBy, C.CreatedOn, C.ModifiedBy, C.ModifiedOn FROM DbObjects D LEFT JOIN " +
-                                                " Comment C ON" +
-                                                             "\tD.Id = C.DbObjectId WHERE DbType = {0} ", (int)DbObjectType.DATABASE);
-			connection.Open();
-			var reader = command.ExecuteReader();
-			while (reader.Read())
+			using (var connection = new SqlConnection(persistenceConnectionString))
 			{
-				Database db = new Database();
-				PopulateDbObject( reader, db );
-				databases.Add(db);
+				var command = connection.CreateCommand();
+				command.CommandText = string.Format("SELECT D.Id, ParentId, Name, Description, Deleted , C.Id CommentId, C.Message, C.CreatedBy, C.CreatedOn, C.ModifiedBy, C.ModifiedOn FROM DbObjects D LEFT JOIN " +
+                                                    " Comment C ON" +
+                                                                 "\tD.Id = C.DbObjectId WHERE DbType = {0} ", (int)DbObjectType.DATABASE);
+				connection.Open();
+				var reader = command.ExecuteReader();
+				while (reader.Read())
+				{
+					Database db = new Database();
+					PopulateDbObject( reader, db );
+					databases.Add(db);
+				}
+				reader.Close();
+				connection.Close();
 			}
-			reader.Close();
-			connection.Close();
 
             return databases;
 		}
@@ -147,22 +149,24 @@ namespace DbDoc.Provider.Persistence.Sql
             List<Table> tables = new List<Table>();
 							
 			//Fill Tables
-			var connection = new SqlConnection(persistenceConnectionString);
-			var command = connection.CreateCommand();
-            command.CommandText = string.Format("SELECT D.Id, ParentId, Name, Description, Deleted , C.Id CommentId, C.Message, C.CreatedBy, C.CreatedOn, C.ModifiedBy, C.ModifiedOn FROM DbObjects D LEFT JOIN " +
-                                                " Comment C ON" +
-                                                             "\tD.Id = C.DbObjectId WHERE DbType = {0} AND ParentId = {1} ", (int)DbObjectType.TABLE, db.Id);
-
-			connection.Open();
-			var reader = command.ExecuteReader();
-			while (reader.Read())
+			using (var connection = new SqlConnection(persistenceConnectionString))
 			{
-				Table table = new Table();
-                PopulateDbObject(reader, table);
-				tables.Add(table);
+				var command = connection.CreateCommand();
+                command.CommandText = string.Format("SELECT D.Id, ParentId, Name, Description, Deleted , C.Id CommentId, C.Message, C.CreatedBy, C.CreatedOn, C.ModifiedBy, C.ModifiedOn FROM DbObjects D LEFT JOIN " +
+                                                    " Comment C ON" +
+                                                                 "\tD.Id = C.DbObjectId WHERE DbType = {0} AND ParentId = {1} ", (int)DbObjectType.TABLE, db.Id);
+
+				connection.Open();
+				var reader = command.ExecuteReader();
+				while (reader.Read())
+				{
+					Table table = new Table();
+                    PopulateDbObject(reader, table);
+					tables.Add(table);
+				}
+				reader.Close();
+				connection.Close();
 			}
-			reader.Close();
-			connection.Close();	
 
 			return tables;
 		}
@@ -176,21 +180,23 @@ namespace DbDoc.Provider.Persistence.Sql
 			List<View> views = new List<View>();
 
 			//Fill
-			var connection = new SqlConnection(persistenceConnectionString);
-			var command = connection.CreateCommand();
-            command.CommandText = string.Format("SELECT D.Id, ParentId, Name, Description, Deleted , C.Id CommentId, C.Message, C.CreatedBy, C.CreatedOn, C.ModifiedBy, C.ModifiedOn FROM DbObjects D LEFT JOIN " +
-                                                " Comment C ON" +
-                                                             "\tD.Id = C.DbObjectId WHERE DbType = {0} AND ParentId = {1} ", (int)DbObjectType.VIEW, db.Id);
-			connection.Open();
-			var reader = command.ExecuteReader();
-			while (reader.Read())
+			using (var connection = new SqlConnection(persistenceConnectionString))
 			{
-				View view = new View();
-                PopulateDbObject(reader, view);
-				views.Add(view);
+				var command = connection.CreateCommand();
+                command.CommandText = string.Format("SELECT D.Id, ParentId, Name, Description, Deleted , C.Id CommentId, C.Message, C.CreatedBy, C.CreatedOn, C.ModifiedBy, C.ModifiedOn FROM DbObjects D LEFT JOIN " +
+                                                    " Comment C ON" +
+                                                                 "\tD.Id = C.DbObjectId WHERE DbType = {0} AND ParentId = {1} ", (int)DbObjectType.VIEW, db.Id);
+				connection.Open();
+				var reader = command.ExecuteReader();
+				while (reader.Read())
+				{
+					View view = new View();
+                    PopulateDbObject(reader, view);
+					views.Add(view);
+				}
+				reader.Close();
+				connection.Close();
 			}
-			reader.Close();
-			connection.Close();
 
 			return views;
 		}
@@ -327,7 +333,7 @@ namespace DbDoc.Provider.Persistence.Sql
                     command.ExecuteNonQuery();
 
                     command.CommandText = @"UPDATE Comment SET " +
-	                                                    "Message = @message, ModifiedBy = @modifiedBy, ModifiedOn = @modifiedOn " +
+                                                        "Message = @message, ModifiedBy = @modifiedBy, ModifiedOn = @modifiedOn " +
 		                                                "WHERE DbObjectId = @dbobjectId";
                     command.ExecuteNonQuery();
 
@@ -376,11 +382,11 @@ namespace DbDoc.Provider.Persistence.Sql
 					comments.Add(new Comment()
                     {
                         Id=(int)reader["Id"],
-                        Text=(string)reader["Message"], 
-                        CreatedBy=(string)reader["CreatedBy"],
-                        CreatedOn=(DateTime)reader["CreatedOn"],
-                        ModifiedBy=(string)reader["ModifiedBy"],
-                        ModifiedOn=(DateTime)reader["ModifiedOn"]
+                        Text=reader["Message"] as string, 
+                        CreatedBy=reader["CreatedBy"] as string,
+                        CreatedOn=reader["CreatedOn"] as DateTime? ?? DateTime.MinValue,
+                        ModifiedBy=reader["ModifiedBy"] as string,
+                        ModifiedOn=reader["ModifiedOn"] as DateTime? ?? DateTime.MinValue
                     });
 				}
 				reader.Close();

@@ -21,8 +21,17 @@ namespace DbDoc.Provider.Source
                 if (isCreated == true)
                     break;
 
-                Assembly providerAssembly = Assembly.LoadFrom(assembly.FullName);
-                Type[] providerTypes = providerAssembly.GetTypes();
+                Type[] providerTypes;
+                try
+                {
+                    Assembly providerAssembly = Assembly.LoadFrom(assembly.FullName);
+                    providerTypes = providerAssembly.GetTypes();
+                }
+                catch (Exception ex) when (ex is BadImageFormatException || ex is FileLoadException || ex is ReflectionTypeLoadException)
+                {
+                    // A native or otherwise unloadable library holds no provider.
+                    continue;
+                }
                 foreach (Type type in providerTypes)
                 {
                     // Exact, case-sensitive name match; only direct subclasses count, not deeper

@@ -37,10 +37,10 @@ namespace DbDoc.Provider.Source.Sql
                 // Example: "Server=db01;Database=Docs" yields "db01".
                 string[] connectionItems = ConnectionInfo.Split(';');
 
-                // The key must be exactly "server" in any letter case. Other keys naming the host
-                // do not match, and with no match the result is null rather than empty.
+                // The key is "server" or "data source" in any letter case; with no match the
+                // result is null rather than empty.
                 var server = (from s in connectionItems
-                              where s.Split('=')[0].ToLower() == "server"
+                              where new[] { "server", "data source" }.Contains(s.Split('=')[0].ToLower())
                               select s.Split('=')[1]).FirstOrDefault();
 
                 return server;

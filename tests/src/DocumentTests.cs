@@ -109,5 +109,18 @@ namespace DbDoc.Tests
 			Assert.Equal(new[] { "One row a customer, by id.", "One row a customer." }, history.Select(c => c.Text));
 			Assert.Equal("ann", history[1].CreatedBy);
 		}
+
+		[Fact]
+		public void GetCommentsHistory_ReadsACommentStoredWithoutItsCreatorOrTimes()
+		{
+			Table orders = server.Stored(server.Sales).Tables.Single(t => t.Name == "orders");
+			Store.Execute("INSERT INTO Comment (DbObjectId, Message) VALUES (@p0, @p1)", orders.Id, "Orders.");
+			orders.Comment = new Comment { Text = "Orders of a customer.", CreatedBy = "ann", CreatedOn = DateTime.Now, ModifiedBy = "ann", ModifiedOn = DateTime.Now };
+			DatabaseManager.UpdateDbObject(orders);
+
+			Comment logged = Assert.Single(DatabaseManager.GetCommentsHistory(orders));
+			Assert.Equal("Orders.", logged.Text);
+			Assert.Null(logged.CreatedBy);
+		}
 	}
 }

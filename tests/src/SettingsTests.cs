@@ -1,8 +1,11 @@
+using System;
+using System.IO;
 using System.Linq;
 using DbDoc.BusinessManager;
 using DbDoc.BusinessObjects;
 using DbDoc.Provider.Persistence;
 using DbDoc.Provider.Persistence.Sql;
+using DbDoc.Provider.Source;
 using DbDoc.Provider.Source.Sql;
 using Xunit;
 
@@ -81,6 +84,17 @@ namespace DbDoc.Tests
 
 			PersistenceProviderManager.SetDefaultProvider(provider);
 			Assert.Same(provider, PersistenceProviderManager.Provider);
+
+			string unloadable = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Store.Name("native") + ".dll");
+			File.WriteAllText(unloadable, "not a library");
+			try
+			{
+				Assert.Null(SourceProviderFactory.Create("NoSuchProvider"));
+			}
+			finally
+			{
+				File.Delete(unloadable);
+			}
 		}
 
 		[Fact]

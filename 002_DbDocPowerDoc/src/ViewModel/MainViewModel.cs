@@ -247,30 +247,39 @@ namespace DbDoc.PowerDoc.ViewModel
             EnableSynchronizeButton = false;
             StatusMessage = "Started Synchronizing...";
 
-            // Serialises sync runs so two threads never rebuild DatabasesModel at the same time.
-            lock (synchronizationObject)
+            try
             {
-                DatabaseManager.Synchronize();
-                // Fetched on the worker thread; only the observable collection the tree binds to
-                // has to be touched on the UI thread.
-                Databases = new ObservableCollection<Database>(DatabaseManager.GetDatabases(true));
+                // Serialises sync runs so two threads never rebuild DatabasesModel at the same time.
+                lock (synchronizationObject)
+                {
+                    DatabaseManager.Synchronize();
+                    // Fetched on the worker thread; only the observable collection the tree binds to
+                    // has to be touched on the UI thread.
+                    Databases = new ObservableCollection<Database>(DatabaseManager.GetDatabases(true));
 
-                //We can not change a Collection out side the UI Thread. Dispatching the task back to UI Thread.
-                Application.Current.Dispatcher.Invoke(
-                    new Action(
-                        () =>
-                            {
-                                DatabasesModel.Clear();
-                                foreach (var db in Databases)
+                    //We can not change a Collection out side the UI Thread. Dispatching the task back to UI Thread.
+                    Application.Current.Dispatcher.Invoke(
+                        new Action(
+                            () =>
                                 {
-                                    DatabasesModel.Add(new DatabaseModel(db));
-                                }
-                            }));
-                // Set before the lock is released, so a waiting run cannot change the status until
-                // this one reports completion.
-                StatusMessage = "Synchronization Completed.";
+                                    DatabasesModel.Clear();
+                                    foreach (var db in Databases)
+                                    {
+                                        DatabasesModel.Add(new DatabaseModel(db));
+                                    }
+                                }));
+                    // Set before the lock is released, so a waiting run cannot change the status until
+                    // this one reports completion.
+                    StatusMessage = "Synchronization Completed.";
 
 
+                }
+            }
+            catch (Exception ex)
+            {
+                // A failed run is reported instead of ending the application.
+                StatusMessage = "Synchronization Failed.";
+                Application.Current.Dispatcher.Invoke(new Action(() => PopupError(ex.Message, "Synchronization Failed.")));
             }
             EnableSynchronizeButton = true;
         }
@@ -281,6 +290,7 @@ namespace DbDoc.PowerDoc.ViewModel
         /// </summary>
         private void UpdateSelectedObject()
         {
+            if (SelectedObject == null) return;
             StatusMessage = "Updating selected object.";
             SelectedObject.UnderlyingDbObject.Comment.ModifiedBy = LoggedUser.Username;            
             SelectedObject.UnderlyingDbObject.Comment.ModifiedOn = DateTime.Now;
