@@ -208,7 +208,6 @@ namespace DbDoc.BusinessManager
 
 				if (boolFound == false)
 				{
-					Database d = new Database();
 					Table t = new Table();
 					t.Name = live;
 					t.Parent = database;
@@ -285,7 +284,6 @@ namespace DbDoc.BusinessManager
 
 				if (boolFound == false)
 				{
-					Database d = new Database();					
 					StoredProc s = new StoredProc();
 					s.Name = live;
 					s.Parent = database;

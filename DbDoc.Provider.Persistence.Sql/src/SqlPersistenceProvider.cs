@@ -556,9 +556,9 @@ namespace DbDoc.Provider.Persistence.Sql
             {
                 var command = connection.CreateCommand();
                 command.CommandText = "SELECT Count(*) FROM [AppSettings] WHERE [Key] = @key";
-                command.Parameters.AddWithValue("@key", (object)input.Key ?? string.Empty);
-                command.Parameters.AddWithValue("@value", (object)input.RawValue ?? string.Empty);
-                command.Parameters.AddWithValue("@dataType", (object)input.DataType ?? string.Empty);
+                command.Parameters.AddWithValue("@key", input.Key ?? string.Empty);
+                command.Parameters.AddWithValue("@value", input.RawValue ?? string.Empty);
+                command.Parameters.AddWithValue("@dataType", input.DataType ?? string.Empty);
 
                 connection.Open();
 
@@ -586,8 +586,8 @@ namespace DbDoc.Provider.Persistence.Sql
             {
                 var command = connection.CreateCommand();
                 command.CommandText = "SELECT Count(1) FROM [AppUser] WHERE [Username] = @username";
-                command.Parameters.AddWithValue("@username", (object)user.Username ?? string.Empty);
-                command.Parameters.AddWithValue("@password", (object)user.Password ?? string.Empty);
+                command.Parameters.AddWithValue("@username", user.Username ?? string.Empty);
+                command.Parameters.AddWithValue("@password", user.Password ?? string.Empty);
                 command.Parameters.AddWithValue("@isAdmin", user.IsAdmin ? 1 : 0);
 
                 connection.Open();

@@ -101,7 +101,7 @@ namespace DbDoc.PowerDoc.ViewModel
 
             // When the change came from the user typing, the box already holds the value; writing
             // it again would reset the caret.
-            if (!(bool)GetIsUpdating(passwordBox))
+            if (!GetIsUpdating(passwordBox))
             {
                 passwordBox.Password = (string)e.NewValue;
             }
