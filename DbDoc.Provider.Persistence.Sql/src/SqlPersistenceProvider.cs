@@ -333,7 +333,7 @@ namespace DbDoc.Provider.Persistence.Sql
                     command.ExecuteNonQuery();
 
                     command.CommandText = @"UPDATE Comment SET " +
-                                                        "Message = @message, ModifiedBy = @modifiedBy, ModifiedOn = @modifiedOn " +
+	                                                    "Message = @message, ModifiedBy = @modifiedBy, ModifiedOn = @modifiedOn " +
 		                                                "WHERE DbObjectId = @dbobjectId";
                     command.ExecuteNonQuery();
 
